@@ -31,7 +31,7 @@ public class AssignMapToTile : MonoBehaviour
             {
                 string accessToken = "YOUR_MAPBOX_ACCESS_TOKEN";
                 Size size = SetSize(tile);
-                string url = string.Format("https://api.mapbox.com/styles/v1/mapbox/outdoors-v12/static/[{0}]/{1}x{2}?access_token={3}", tile.GetTileBoundingBoxForMapbox(), size.Width, size.Height, accessToken);
+                string url = string.Format((System.Environment.GetEnvironmentVariable("MAPBOX_URL") ?? "https://api.mapbox.com") + "/styles/v1/mapbox/outdoors-v12/static/[{0}]/{1}x{2}?access_token={3}", tile.GetTileBoundingBoxForMapbox(), size.Width, size.Height, accessToken);
                 byte[] imageData = await client.GetByteArrayAsync(url);
                 ApplyTextureToTile(tile, imageData, size);
             }

@@ -133,7 +133,7 @@ public class BuildingGenerationService
     // This method sends the API response
     public async static Task<string> GetApiResponse(Tile tile)
     {
-        string overpassUrl = "https://overpass-api.de/api/interpreter";
+        string overpassUrl = Environment.GetEnvironmentVariable("OVERPASS_URL") ?? "https://overpass-api.de/api/interpreter";
         // Overpass QL: ways tagged building inside the tile's bbox with tags and node lists, then
         // ">" recurses to their nodes as skeleton output. tile.BoundingBox must format as the bbox
         // filter Overpass expects.
@@ -188,7 +188,7 @@ public class BuildingGenerationService
         try
         {
             // Overpass API endpoint
-            string overpassUrl = "https://overpass-api.de/api/interpreter";
+            string overpassUrl = Environment.GetEnvironmentVariable("OVERPASS_URL") ?? "https://overpass-api.de/api/interpreter";
 
             // Construct the Overpass query
             string query = $"[out:json];node(id:{string.Join(",", allNodes)});out body;";

@@ -41,7 +41,7 @@ public class GenerateRoads : MonoBehaviour
         try
         {
             // URL of the OpenStreetMap Overpass API
-            string overpassUrl = "https://overpass-api.de/api/interpreter";
+            string overpassUrl = Environment.GetEnvironmentVariable("OVERPASS_URL") ?? "https://overpass-api.de/api/interpreter";
 
             //define query
             string query = $@"[out:json];
