@@ -11,6 +11,7 @@ public class AssignMapToTile : MonoBehaviour
     void Start()
     {
         generateTerrainScript = GetComponent<GenerateTerrain>();
+        generateTerrainScript.OnTerrainGenerated += AcquireMap;
     }
 
     // Update is called once per frame

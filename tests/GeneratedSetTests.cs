@@ -96,4 +96,26 @@ public class GeneratedSetTests : IClassFixture<GeneratedSet>
             Assert.Equal(Jobs.GroundAt(point) + 5, point.y, 0.01);
         }
     }
+
+    [Fact]
+    public void EachTileWearsItsOwnMapImageStretchedOverIt()
+    {
+        Material[] materials = scene.Terrain.Tiles.Select(t => t.Plane.GetComponent<MeshRenderer>().material).ToArray();
+        Assert.Equal(9, materials.Distinct().Count());
+        Assert.DoesNotContain(scene.Terrain.terrainMaterial, materials);
+
+        Assert.All(scene.Terrain.Tiles, tile =>
+        {
+            Texture texture = tile.Plane.GetComponent<MeshRenderer>().material.mainTexture;
+            Assert.Equal(tile.MaxHeight > 1000 ? 625 : 655, texture.width);
+            Assert.Equal(1000, texture.height);
+
+            Vector2[] uv = tile.Plane.GetComponent<MeshFilter>().mesh.uv;
+            Assert.Equal(new Vector2(0, 0), uv[0]);
+            Assert.Equal(new Vector2(0, 1), uv[10]);
+            Assert.Equal(new Vector2(1, 0), uv[110]);
+            Assert.Equal(new Vector2(1, 1), uv[120]);
+            Assert.Equal(0.5f, uv[5 * 11 + 5].x, 0.001);
+        });
+    }
 }
