@@ -13,9 +13,8 @@ public class GenerateRoads : MonoBehaviour
 {
     private GenerateBuildings generateBuildingsScript;
     /// <summary>
-    /// ProcessRoads only appends here and nothing in this class clears the list. The drawing loop
-    /// in AcquireRoads therefore walks every road parsed by earlier calls as well as the current
-    /// tile's.
+    /// ProcessRoads clears the list before it parses, so the drawing loop in AcquireRoads walks
+    /// only the current tile's roads.
     /// </summary>
     public List<Road> roads = new List<Road>();
 
@@ -231,6 +230,7 @@ out geom;";
     /// </summary>
     private void ProcessRoads(string jsonResponse)
     {
+        roads.Clear();
         JObject data = JObject.Parse(jsonResponse);
         // Extract roads from the JSON response
         foreach (var element in data["elements"])

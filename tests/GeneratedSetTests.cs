@@ -98,6 +98,13 @@ public class GeneratedSetTests : IClassFixture<GeneratedSet>
     }
 
     [Fact]
+    public void EachTileDrawsOnlyTheRoadsOfItsOwnBox()
+    {
+        Assert.All(scene.Terrain.Tiles, tile =>
+            Assert.Equal(Jobs.Elements($"[out:json];\nway[highway]({tile.BoundingBox});\nout geom;", "way").Length, Jobs.Children(tile.Plane, "Road").Length));
+    }
+
+    [Fact]
     public void EachTileWearsItsOwnMapImageStretchedOverIt()
     {
         Material[] materials = scene.Terrain.Tiles.Select(t => t.Plane.GetComponent<MeshRenderer>().material).ToArray();
