@@ -44,8 +44,6 @@ namespace UnityEngine
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => activeSelf = value;
 
-        public GameObject() : this("New Game Object") { }
-
         // typeof(RectTransform) makes the transform a RectTransform; other types are added.
         public GameObject(string name, params Type[] components)
         {

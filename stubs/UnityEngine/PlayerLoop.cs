@@ -120,16 +120,6 @@ namespace UnityEngine
                 lock (gate) queue.Add((d, state));
             }
 
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (Current == this) { d(state); return; }
-                using var done = new ManualResetEventSlim();
-                Post(s => { try { d(s); } finally { done.Set(); } }, state);
-                done.Wait();
-            }
-
-            public override SynchronizationContext CreateCopy() => this;
-
             internal void RunPending()
             {
                 List<(SendOrPostCallback callback, object state)> batch;
