@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 
 
@@ -53,9 +54,9 @@ public class Buildings
                     double? levels = (double?)tags["building:levels"];
                     if (tags.ContainsKey("height")){
                         string height = tags["height"].ToString();
-                        // Parsed with the current culture. Text with units or another decimal
-                        // separator fails, and height stays null.
-                        if(double.TryParse(height, out double result)){
+                        // Parsed with a dot as the decimal separator under any culture. Text with
+                        // units or another decimal separator fails, and height stays null.
+                        if(double.TryParse(height, NumberStyles.Float, CultureInfo.InvariantCulture, out double result)){
                             buildingData.tags.height = result;
                         }
                     }

@@ -392,13 +392,18 @@ public class CameraMovement : MonoBehaviour
 
             Vector3 currentRotation = transform.rotation.eulerAngles;
             float newRotationY = currentRotation.y + mouseX * sensitivityX;
-            float newRotationX = currentRotation.x - mouseY * sensitivityY;
+            // eulerAngles gives 0..360, so a pitch above the horizon is taken back below 0 first.
+            float newRotationX = (currentRotation.x > 180f ? currentRotation.x - 360f : currentRotation.x) - mouseY * sensitivityY;
 
             const float maxRotationX = 90f;
 
             if (newRotationX < -maxRotationX)
             {
                 newRotationX = -maxRotationX;
+            }
+            else if (newRotationX > maxRotationX)
+            {
+                newRotationX = maxRotationX;
             }
 
             transform.rotation = Quaternion.Euler(newRotationX, newRotationY, currentRotation.z);

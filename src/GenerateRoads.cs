@@ -206,7 +206,7 @@ out geom;";
             case "footway":
             case "bridleway":
             case "steps":
-            case "coridor":
+            case "corridor":
             case "path":
                 line.startWidth = 5f;
                 line.endWidth = 5f;

@@ -205,6 +205,9 @@ public class GenerateTerrain : MonoBehaviour
         catch (Exception ex)
         {
             Debug.Log(ex);
+            // A failed run leaves no positions for the next one to index, and lets it be asked for.
+            tilePositionsArrays.Clear();
+            canGenerate = true;
         }
     }
 

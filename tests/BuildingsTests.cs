@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -22,5 +23,21 @@ public class BuildingsTests
         Assert.Null(house.tags.height);
         Assert.Equal(4, house.tags.levels);
         Assert.Equal("house", house.tags.isBuilding);
+    }
+
+    [Fact]
+    public void ReadsADottedHeightTheSameUnderACommaCulture()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Buildings buildings = new Buildings(@"{""elements"":[{""type"":""way"",""id"":11,""nodes"":[1,2,3,1],""tags"":{""height"":""12.5""}}]}");
+            Assert.Equal(12.5, buildings.buildingDataList[0].tags.height);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }

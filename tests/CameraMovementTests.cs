@@ -43,7 +43,12 @@ public class CameraMovementTests
         Action markDone = () => done = true;
         scene.Terrain.OnAllGenerated += markDone;
 
+        // A failed elevation request leaves the camera free to ask again once the service answers
+        string elevationUrl = Environment.GetEnvironmentVariable("OPEN_ELEVATION_URL");
+        Environment.SetEnvironmentVariable("OPEN_ELEVATION_URL", elevationUrl + "/missing");
         Jobs.Hold(KeyCode.D, 0.7f);
+        PlayerLoop.Run(1f);
+        Environment.SetEnvironmentVariable("OPEN_ELEVATION_URL", elevationUrl);
         Assert.True(PlayerLoop.RunUntil(() => scene.GeneratingTile.enabled, 2f));
         Assert.Matches("^Generating\\.{1,3}$", scene.GeneratingTile.text);
         Assert.True(PlayerLoop.RunUntil(() => done, 300f), "the next set was not generated");
