@@ -144,7 +144,6 @@ namespace UnityEngine
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public static Color red => new Color(1, 0, 0, 1);
         public static Color yellow => new Color(1, 0.92f, 0.016f, 1);
         public static Color white => new Color(1, 1, 1, 1);
