@@ -20,7 +20,7 @@ public class GenerateTerrain : MonoBehaviour
 
     //the generate button needs to be referenced so that we can create the feature
     public GameObject button;
-    private GenerateButton buttonSript;
+    private GenerateButton buttonScript;
     private BackMenuButtonPanel backMenuScript;
     public GameObject MainMenu;
     private MainMenuDialog mainMenuScript;
@@ -45,13 +45,13 @@ public class GenerateTerrain : MonoBehaviour
         mainMenuScript = MainMenu.GetComponent<MainMenuDialog>();
 
         //rererences the button so that we can generate the feature
-        buttonSript = button.GetComponent<GenerateButton>();
+        buttonScript = button.GetComponent<GenerateButton>();
 
         //subscribe to event to delete all tiles
         backMenuScript.OnReset += DeleteAllTiles;
 
         //subscribe to event to generate terrain
-        buttonSript.OnGeneratePressed += GenerateTerrainWithAPI;
+        buttonScript.OnGeneratePressed += GenerateTerrainWithAPI;
 
         //subscribe to message that we have generated all
         OnAllGenerated += AllGeneratedMessage;
@@ -96,7 +96,7 @@ public class GenerateTerrain : MonoBehaviour
 
     // Functions that generate
     public async Task GenerateTerrainWithAPI(
-        float lattitude, float longitude, PointD coordinates,
+        float latitude, float longitude, PointD coordinates,
         List<PointD[,]> bigBlockArray = null, List<string> direction = null
     )
     {
@@ -106,7 +106,7 @@ public class GenerateTerrain : MonoBehaviour
             GetElevationApiResponseService apiService = new GetElevationApiResponseService();
 
             // Calculate the positions
-            PositionOnMap firstPosition = new PositionOnMap(lattitude, longitude);
+            PositionOnMap firstPosition = new PositionOnMap(latitude, longitude);
             PointD[,] positions = ElevationArray.CalculatePositions(firstPosition, 0.01, 3, 3);
 
             //Call the API to get its reponse
@@ -465,7 +465,7 @@ public class GenerateTerrain : MonoBehaviour
         }
 
         // response from API with the given coordinates
-        string jsonResponse = await apiService.GetOpenEleveationResponse(newbigBlockArray);
+        string jsonResponse = await apiService.GetOpenElevationResponse(newbigBlockArray);
 
         return jsonResponse;
     }

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 public class GetElevationApiResponseService
 {
-    public async Task<string> GetOpenEleveationResponse(PointD[,] positions)
+    public async Task<string> GetOpenElevationResponse(PointD[,] positions)
     {
         string openElevationUrl = Environment.GetEnvironmentVariable("OPEN_ELEVATION_URL") ?? "https://api.open-elevation.com/api/v1/lookup";
 
