@@ -31,7 +31,7 @@ public class AssignMapToTile : MonoBehaviour
             try
             {
                 string accessToken = "YOUR_MAPBOX_ACCESS_TOKEN";
-                Size size = SetSize(tile);
+                Size size = GetSize(tile);
                 string url = string.Format((System.Environment.GetEnvironmentVariable("MAPBOX_URL") ?? "https://api.mapbox.com") + "/styles/v1/mapbox/outdoors-v12/static/[{0}]/{1}x{2}?access_token={3}", tile.GetTileBoundingBoxForMapbox(), size.Width, size.Height, accessToken);
                 byte[] imageData = await client.GetByteArrayAsync(url);
                 ApplyTextureToTile(tile, imageData, size);
@@ -53,7 +53,7 @@ public class AssignMapToTile : MonoBehaviour
     /// Pixel size depends on tile.MaxHeight: 625x1000 above 1000, otherwise 655x1000. Both the
     /// request URL and the texture use this size.
     /// </summary>
-    private Size SetSize(Tile tile){
+    private Size GetSize(Tile tile){
         if(tile.MaxHeight > 1000){
             Size size = new Size(625, 1000);
             return size;
@@ -65,8 +65,8 @@ public class AssignMapToTile : MonoBehaviour
     }
     void ApplyTextureToTile(Tile tile, byte[] imageData, Size size)
     {
-        var bg = tile.Plane.GetComponent<MeshRenderer>();
-        Material mat = bg.material;
+        var meshRenderer = tile.Plane.GetComponent<MeshRenderer>();
+        Material mat = meshRenderer.material;
         // A copy of the renderer's material takes the new texture and is assigned back at the end.
         mat = new Material(mat);
 
@@ -94,6 +94,6 @@ public class AssignMapToTile : MonoBehaviour
 
         mesh.uv = uv;
 
-        bg.material = mat;
+        meshRenderer.material = mat;
     }
 }

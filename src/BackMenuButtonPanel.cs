@@ -76,12 +76,12 @@ public class BackMenuButtonPanel : MonoBehaviour
 {
     if (mainCamera != null && canvas != null)
     {
-        Vector3 newPosition = new Vector3(-canvas.rect.width / 2 + 120, canvas.rect.height / 2 - 100, 0);
-        generatingTile.rectTransform.anchoredPosition = newPosition;
-        Vector3 newPosition2 = new Vector3(-canvas.rect.width / 2 + 230, canvas.rect.height / 2 - 62, 0);
-        OSMusage.rectTransform.anchoredPosition = newPosition2;
-        Vector3 newPosition3 = new Vector3(-canvas.rect.width / 2 + 80, canvas.rect.height / 2 - 50, 0);
-        button.GetComponent<RectTransform>().anchoredPosition = newPosition3;
+        Vector3 labelPosition = new Vector3(-canvas.rect.width / 2 + 120, canvas.rect.height / 2 - 100, 0);
+        generatingTile.rectTransform.anchoredPosition = labelPosition;
+        Vector3 usagePosition = new Vector3(-canvas.rect.width / 2 + 230, canvas.rect.height / 2 - 62, 0);
+        OSMusage.rectTransform.anchoredPosition = usagePosition;
+        Vector3 buttonPosition = new Vector3(-canvas.rect.width / 2 + 80, canvas.rect.height / 2 - 50, 0);
+        button.GetComponent<RectTransform>().anchoredPosition = buttonPosition;
         button.transform.localRotation = Quaternion.identity;
     }
 }

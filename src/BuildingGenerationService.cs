@@ -420,16 +420,16 @@ public class BuildingGenerationService
         }
 
         /*Combine meshes with correct order of operations. Order of operation is applied from bottom to top. Applies the triangluarization and recalculates normals beofre applying the mesh*/
-        CombineInstance[] combinee = new CombineInstance[meshList.Count];
+        CombineInstance[] combine = new CombineInstance[meshList.Count];
         for (int u = 0; u < meshList.Count; u++)
         {
             meshList[u].RecalculateNormals();
-            combinee[u].mesh = meshList[u];
-            combinee[u].transform = Matrix4x4.identity;
+            combine[u].mesh = meshList[u];
+            combine[u].transform = Matrix4x4.identity;
         }
                 
         //Apply to single roof mesh
-        roofMesh.CombineMeshes(combinee, true, false);
+        roofMesh.CombineMeshes(combine, true, false);
         roofMesh.RecalculateNormals();
 
         return roofMesh;

@@ -120,8 +120,8 @@ public class CameraMovement : MonoBehaviour
             Tile middleTile = GetMiddleTile(terrainScript.Tiles, Tile);
             // The move starts from element [5, 5] of the middle tile's positionsInDouble, so that
             // array must be at least 6 by 6.
-            PointD strval = middleTile.positionsInDouble[5, 5]; 
-            (double newLat, double newLong) = GeoUtils.MovePoint(strval.X, strval.Y, bearing, Tile);
+            PointD middleTileCenter = middleTile.positionsInDouble[5, 5]; 
+            (double newLat, double newLong) = GeoUtils.MovePoint(middleTileCenter.X, middleTileCenter.Y, bearing, Tile);
             // xcoord carries latitude and ycoord carries longitude, both narrowed to float.
             float xcoord = (float)newLat;
             float ycoord = (float)newLong;
@@ -233,11 +233,11 @@ public class CameraMovement : MonoBehaviour
     /// </summary>
     private System.Tuple<List<PointD[,]>, List<string>> ReturnTileNeighbors(List<Tile> Tiles, PointD startingPoint)
     {
-        PointD rightTile = new PointD(startingPoint.X + 1, startingPoint.Y + 1);
-        PointD rightmiddleTile = new PointD(rightTile.X - 4, rightTile.Y - 1);
-        PointD leftmiddleTile = new PointD(rightTile.X + 2, rightTile.Y - 1);
-        PointD topTile = new PointD(rightTile.X - 1, rightTile.Y + 2);
-        PointD downTile = new PointD(rightTile.X - 1, rightTile.Y - 4);
+        PointD newMiddleTile = new PointD(startingPoint.X + 1, startingPoint.Y + 1);
+        PointD rightmiddleTile = new PointD(newMiddleTile.X - 4, newMiddleTile.Y - 1);
+        PointD leftmiddleTile = new PointD(newMiddleTile.X + 2, newMiddleTile.Y - 1);
+        PointD topTile = new PointD(newMiddleTile.X - 1, newMiddleTile.Y + 2);
+        PointD downTile = new PointD(newMiddleTile.X - 1, newMiddleTile.Y - 4);
         List<PointD[,]> positions = new List<PointD[,]>();
         List<string> neighborDirections = new List<string>();
         if (DoesIndexExist(Tiles, rightmiddleTile))
@@ -346,10 +346,10 @@ public class CameraMovement : MonoBehaviour
         Vector3 startingPosition = new Vector3(Tiles[4].Plane.transform.position.x + (Tiles[4].Plane.GetComponent<Renderer>().bounds.size.x/2), 4000f, Tiles[4].Plane.transform.position.z + (Tiles[4].Plane.GetComponent<Renderer>().bounds.size.z / 2));
         transform.position = startingPosition;
 
-        Vector3 direction = new Vector3((transform.position.x), 9000, (transform.position.z));
+        Vector3 rayOrigin = new Vector3((transform.position.x), 9000, (transform.position.z));
 
         // Perform a raycast from above the current position straight down
-        Ray ray = new Ray(direction, Vector3.down);
+        Ray ray = new Ray(rayOrigin, Vector3.down);
         RaycastHit hit;
         float maxDistance = 10000f; // Set a maximum distance for the raycast
         Debug.DrawRay(ray.origin, ray.direction * maxDistance, Color.red, 1f);

@@ -107,17 +107,17 @@ out geom;";
 
         // Check if any of the Unity coordinates lie on the edge of the bounding box
 
-        int x = 0;
+        int pointsOnEdge = 0;
         foreach (Vector3 coordinate in unityCoordinates)
         {
 
             if (IsCoordinateOnEdge(coordinate.x, coordinate.z, unityTopLeft, unityTopRight, unityBottomLeft, unityBottomRight))
             {
-                x++;
+                pointsOnEdge++;
             }
         }
 
-        if (x >= 2)
+        if (pointsOnEdge >= 2)
         {
             return true;
         }

@@ -150,7 +150,7 @@ public class GenerateTerrain : MonoBehaviour
                 Tiles.Add(tile);
             }
 
-            int numberOfPlanes = 0;
+            int tileIndex = 0;
             int arrayPositionsIndex = 0;
 
             if (Tiles.Count > 9)
@@ -158,7 +158,7 @@ public class GenerateTerrain : MonoBehaviour
                 // Tiles accumulates across runs and each run adds 9 tiles, so this run's tiles
                 // start at Count − 9. Example: on the second run Count is 18 and indexing starts
                 // at 9.
-                numberOfPlanes = Tiles.Count - 9;
+                tileIndex = Tiles.Count - 9;
             }
 
             // x outer and y inner must match the order in which tilePositionsArrays was filled.
@@ -168,17 +168,17 @@ public class GenerateTerrain : MonoBehaviour
             {
                 for (double y = coordinates.Y; y < coordinates.Y + 3; y++)
                 {
-                    Tiles[numberOfPlanes].indexOfTile = new PointD(x, y);
+                    Tiles[tileIndex].indexOfTile = new PointD(x, y);
 
-                    Tiles[numberOfPlanes].middleIndexOfTileSet = new PointD(coordinates.X + 1, coordinates.Y + 1);
-                    Tiles[numberOfPlanes].bigBlockArray = newbigBlockArray;
+                    Tiles[tileIndex].middleIndexOfTileSet = new PointD(coordinates.X + 1, coordinates.Y + 1);
+                    Tiles[tileIndex].bigBlockArray = newbigBlockArray;
 
-                    PlacePlane(Tiles[numberOfPlanes].Plane, tilePositionsArrays[arrayPositionsIndex], (float)x,
+                    PlacePlane(Tiles[tileIndex].Plane, tilePositionsArrays[arrayPositionsIndex], (float)x,
                         (float)y);
 
-                    Tiles[numberOfPlanes].CreateRealWorldToUnityMapping();
+                    Tiles[tileIndex].CreateRealWorldToUnityMapping();
 
-                    numberOfPlanes++;
+                    tileIndex++;
                     arrayPositionsIndex++;
                 }
             }

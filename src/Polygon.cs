@@ -50,7 +50,7 @@ public class ConcaveToConvex
     {
         List<List<Vector2>> convexTriangles = new List<List<Vector2>>();
 
-        int numVertices = 0;
+        int clippedEars = 0;
         int convexAngles = 0;
 
         // Keep splitting until there are no more convex angles to split
@@ -61,7 +61,7 @@ public class ConcaveToConvex
             int earVertexIndex = FindEarVertex(concavePolygon, ref convexAngles);
             if (earVertexIndex == -1)
             {
-                if (numVertices == 0)
+                if (clippedEars == 0)
                 {
                     List<List<Vector2>> convexPolygons = new List<List<Vector2>>();
                     convexPolygons.Add(concavePolygon);
@@ -82,7 +82,7 @@ public class ConcaveToConvex
             // A full clip of n vertices yields n - 2 triangles and leaves 2 vertices in the list.
             concavePolygon.RemoveAt(earVertexIndex);
 
-            numVertices++;
+            clippedEars++;
         }
         if (convexAngles == 0)
         {
