@@ -55,12 +55,10 @@ public class AssignMapToTile : MonoBehaviour
     /// </summary>
     private Size GetSize(Tile tile){
         if(tile.MaxHeight > 1000){
-            Size size = new Size(625, 1000);
-            return size;
+            return new Size(625, 1000);
         }
         else{
-            Size size = new Size(655, 1000);
-            return size;
+            return new Size(655, 1000);
         }
     }
     void ApplyTextureToTile(Tile tile, byte[] imageData, Size size)

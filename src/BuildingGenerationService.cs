@@ -118,7 +118,7 @@ public class BuildingGenerationService
             {
                 // The centre argument is the grid point one past the middle of positionsInDouble.
                 // For example, a 5x5 grid gives index [3,3].
-                GameObject buildingObject = await GenerateAndPlaceBuilding(
+                await GenerateAndPlaceBuilding(
                         building.buildingFootPrint.footprint.ToArray(),
                         tile.positionsInDouble[tile.positionsInDouble.GetLength(0) / 2 + 1, tile.positionsInDouble.GetLength(1) / 2 + 1], Utilities.GetBuildingHeight(building), tile, buildingsCount
                     );
@@ -138,7 +138,6 @@ public class BuildingGenerationService
         // ">" recurses to their nodes as skeleton output. tile.BoundingBox must format as the bbox
         // filter Overpass expects.
         string query = $@"[out:json];(way['building']({tile.BoundingBox}););out body;>;out skel qt;";
-        string jsonResponse = "";
 
         using (HttpClient client = new HttpClient())
         {
@@ -147,8 +146,7 @@ public class BuildingGenerationService
             if (response.IsSuccessStatusCode)
             {
                 // Read the JSON response
-                jsonResponse = await response.Content.ReadAsStringAsync();
-                return jsonResponse;
+                return await response.Content.ReadAsStringAsync();
             }
             else
             {

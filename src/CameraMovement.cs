@@ -122,13 +122,10 @@ public class CameraMovement : MonoBehaviour
             // array must be at least 6 by 6.
             PointD middleTileCenter = middleTile.positionsInDouble[5, 5]; 
             (double newLat, double newLong) = GeoUtils.MovePoint(middleTileCenter.X, middleTileCenter.Y, bearing, Tile);
-            // xcoord carries latitude and ycoord carries longitude, both narrowed to float.
-            float xcoord = (float)newLat;
-            float ycoord = (float)newLong;
             // Cleared before the call so the 0.5 s loop cannot request another set meanwhile.
             terrainScript.canGenerate = false;
             System.Tuple<List<PointD[,]>, List<string>> Neighbors = ReturnTileNeighbors(Tiles, newindex);
-            terrainScript.GenerateTerrainWithAPI(xcoord, ycoord, newindex, Neighbors.Item1, Neighbors.Item2);
+            terrainScript.GenerateTerrainWithAPI((float)newLat, (float)newLong, newindex, Neighbors.Item1, Neighbors.Item2);
         }
     }
 

@@ -267,7 +267,7 @@ public class GenerateTerrain : MonoBehaviour
         // Create Terrain Mesh
         GameObject terrainPlane = new GameObject("TerrainPlane");
         MeshFilter meshFilter = terrainPlane.AddComponent<MeshFilter>();
-        MeshRenderer meshRenderer = terrainPlane.AddComponent<MeshRenderer>();
+        terrainPlane.AddComponent<MeshRenderer>();
 
         // Generate the mesh using the Heights array
         Mesh terrainMesh = new Mesh();
@@ -284,12 +284,9 @@ public class GenerateTerrain : MonoBehaviour
         {
             for (int z = 0; z < gridHeight; z++)
             {
-                float xPos = x;
-                float heightValue = heights[x, z];
-                float zPos = z;
                 // The index x * gridWidth + z is only correct for a square grid. Example: in a 5×5
                 // grid vertex (2,3) is at 13.
-                vertices[x * gridWidth + z] = new Vector3(xPos, heightValue, zPos);
+                vertices[x * gridWidth + z] = new Vector3(x, heights[x, z], z);
             }
         }
 
@@ -356,7 +353,7 @@ public class GenerateTerrain : MonoBehaviour
 
         // Added after the mesh is assigned, so the collider picks up the MeshFilter's mesh that
         // the road raycasts hit.
-        MeshCollider meshCollider = terrainPlane.AddComponent<MeshCollider>();
+        terrainPlane.AddComponent<MeshCollider>();
 
         return terrainPlane;
     }
@@ -465,8 +462,6 @@ public class GenerateTerrain : MonoBehaviour
         }
 
         // response from API with the given coordinates
-        string jsonResponse = await apiService.GetOpenElevationResponse(newbigBlockArray);
-
-        return jsonResponse;
+        return await apiService.GetOpenElevationResponse(newbigBlockArray);
     }
 }
