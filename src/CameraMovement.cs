@@ -63,8 +63,8 @@ public class CameraMovement : MonoBehaviour
 
     private void GetTilePositionAndDynamicallyGenerate()
     {
-        // Skipped while a set is being generated. CalculateIndexAndCoords clears canGenerate
-        // before each request, so only one request is made at a time.
+        // Skipped while a set is being generated. CalculateIndexAndCoords and the Generate button's
+        // start clear canGenerate before each request, so only one request is made at a time.
         if (terrainScript.canGenerate)
         {
             // Cast a ray straight down from the camera's position

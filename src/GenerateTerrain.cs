@@ -90,6 +90,8 @@ public class GenerateTerrain : MonoBehaviour
         float firstLat = float.Parse(mainMenuScript.lat, NumberFormatInfo.InvariantInfo);
         float firstLon = float.Parse(mainMenuScript.lon, NumberFormatInfo.InvariantInfo);
 
+        // Cleared before the call so the camera's 0.5 s loop cannot request a set meanwhile.
+        canGenerate = false;
         // Not awaited; the async overload catches and logs its own exceptions.
         GenerateTerrainWithAPI(firstLat, firstLon, new PointD(0, 0), null);
     }
